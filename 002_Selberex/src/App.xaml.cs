@@ -202,7 +202,7 @@ namespace Selberex
                 const string OldCompanyName = "Zennezo_F.Z.E";
 
                 string newConfigPath = GetDefaultExeConfigPath(ConfigurationUserLevel.PerUserRoamingAndLocal);
-                if (File.Exists(newConfigPath))
+                if (System.IO.File.Exists(newConfigPath))
                 {
                     // already migrated
                     return;
@@ -213,7 +213,7 @@ namespace Selberex
                     // no previous config file found
                     return;
                 }
-                if (!File.Exists(oldConfigPath))
+                if (!System.IO.File.Exists(oldConfigPath))
                 {
                     // no configuration to migrate
                     return;
@@ -228,7 +228,7 @@ namespace Selberex
                 {
                     Directory.CreateDirectory(directory);
                 }
-                File.Copy(oldConfigPath, newConfigPath);
+                System.IO.File.Copy(oldConfigPath, newConfigPath);
             }
             catch
             {

@@ -42,6 +42,7 @@ namespace Selberex {
 		private readonly IDictionary<string, object> _sidebarSettings = new Dictionary<string, object>();
 		private InteractiveHelpHandler _interactiveHelpHandler;
 		private LCDStatusDownloadUpdater _lcdUpdater;
+		private object _shownContent;
 
 		public MainWindow() {
 			_daemonHandler = new DaemonHandler();
@@ -184,14 +185,16 @@ namespace Selberex {
 		}
 
 		private void OnFrameNavigated(object sender, NavigationEventArgs e) {
-			// Notify the pane in the main frame that we navigated away from it
+			// Notify the pane shown before in the main frame that we navigated away from it;
+			// mainFrame.Content is already the new page here
 			IPaneNavigation paneNavigation = null;
-			if (mainFrame.Content != null) {
-				paneNavigation = TryFindPaneNavigation(mainFrame.Content);
+			if (_shownContent != null) {
+				paneNavigation = TryFindPaneNavigation(_shownContent);
 				if (paneNavigation != null) {
 					paneNavigation.WillNavigateAway();
 				}
 			}
+			_shownContent = e.Content;
 
 			Logger.InfoFormat("Navigated to: {0}", e.Content);
 			Messenger.Default.Send(new MainPaneNavigationMessage((FrameworkElement) e.Content));

@@ -10,7 +10,7 @@ using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Threading;
 using GalaSoft.MvvmLight;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using GalaSoft.MvvmLight.Messaging;
 using System.Collections.ObjectModel;
 using Selberex.Categories;
@@ -358,9 +358,9 @@ namespace Selberex
             var protocolConnection = _kernel.Get<ProtocolConnection>();
             protocolConnection.QueueRequest(request, response =>
                                                          {
-                                                             Process.Start(
+                                                             Process.Start(new ProcessStartInfo(
                                                                  VersionUtils.ReplaceVersionAndLanguage(
-                                                                     response.Parameter["value"]));
+                                                                     response.Parameter["value"])) { UseShellExecute = true });
                                                          });
         }
 
@@ -491,7 +491,7 @@ namespace Selberex
             var protocolConnection = _kernel.Get<ProtocolConnection>();
             protocolConnection.QueueRequest(
                 new ProtocolRequest("daemon", "get_facebook_url", null, ProtocolRequest.RequestPriority.PriorityNormal),
-                response => Process.Start(response.Parameter["value"])
+                response => Process.Start(new ProcessStartInfo(response.Parameter["value"]) { UseShellExecute = true })
                 );
         }
 

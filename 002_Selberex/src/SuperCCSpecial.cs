@@ -41,8 +41,8 @@ namespace Selberex
 
             // Both counters must have left their default state, so a sum of values that have not
             // loaded yet cannot trigger the popup.
-            if (_quotaUpdater.Quota.Status != default(QuotaUpdater.QuotaState) &&
-                _quotaUpdater.Bonus.Status != default(QuotaUpdater.QuotaState))
+            if (_quotaUpdater.Quota.Status != default(QuotaT.StatusEnum) &&
+                _quotaUpdater.Bonus.Status != default(QuotaT.StatusEnum))
             {
                 var remainingVolume = _quotaUpdater.Quota.Quota + _quotaUpdater.Bonus.Quota;
                 if (remainingVolume < _downloadVolumeThreshold)

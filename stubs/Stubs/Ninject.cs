@@ -120,7 +120,7 @@ namespace Ninject
         }
     }
 
-    public class Binding
+    internal class Binding
     {
         internal Binding(Type service)
         {

@@ -1,5 +1,7 @@
 using System.ComponentModel;
+using System.Windows.Controls;
 using MahApps.Metro.Controls;
+using Selberex.Panes;
 
 namespace Selberex.Categories
 {
@@ -24,6 +26,20 @@ namespace Selberex.Categories
             if (_viewModel.Saving)
             {
                 e.Cancel = true;
+            }
+        }
+
+        // Keeps the view model's selection collections in step with the lists' SelectedItems.
+        private void NewsgroupList_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            var selected = sender == chosenList ? _viewModel.SelectedChosenNewsgroups : _viewModel.SelectedOriginalNewsgroups;
+            foreach (Newsgroup newsgroup in e.RemovedItems)
+            {
+                selected.Remove(newsgroup);
+            }
+            foreach (Newsgroup newsgroup in e.AddedItems)
+            {
+                selected.Add(newsgroup);
             }
         }
     }

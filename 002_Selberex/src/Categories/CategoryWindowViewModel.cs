@@ -48,16 +48,16 @@ namespace Selberex.Categories {
             // disabled until the server answers.
             LoadNewsgroups();
 
-            AddNewsgroups = new GalaSoft.MvvmLight.Command.RelayCommand(AddNewsgroupsCommand, CanAddNewsgroups);
-            RemoveNewsgroups = new GalaSoft.MvvmLight.Command.RelayCommand(RemoveNewsgroupsCommand,
+            AddNewsgroups = new GalaSoft.MvvmLight.CommandWpf.RelayCommand(AddNewsgroupsCommand, CanAddNewsgroups);
+            RemoveNewsgroups = new GalaSoft.MvvmLight.CommandWpf.RelayCommand(RemoveNewsgroupsCommand,
                 CanRemoveNewsgroups);
 
-            CancelCommand = new GalaSoft.MvvmLight.Command.RelayCommand(
+            CancelCommand = new GalaSoft.MvvmLight.CommandWpf.RelayCommand(
                 () =>
                     GalaSoft.MvvmLight.Messaging.Messenger.Default.Send(
                         new Selberex.Messages.CloseCategoryWindowMessage()));
 
-            SaveCommand = new GalaSoft.MvvmLight.Command.RelayCommand(SaveCommandExecute, CanSave);
+            SaveCommand = new GalaSoft.MvvmLight.CommandWpf.RelayCommand(SaveCommandExecute, CanSave);
 
             if (newsgroups != null) {
                 WindowTitle = Selberex.Resources.Strings.CategoryWindowViewModel_CategoryWindowViewModel_Edit_Category_Window_Title;

@@ -31,5 +31,14 @@ namespace Selberex.Files {
             dataGrid.ContextMenu.Placement = System.Windows.Controls.Primitives.PlacementMode.MousePoint;
             dataGrid.ContextMenu.IsOpen = true;
         }
+
+        // The copyright notice shows while the mouse is over a row's download button.
+        private void DownloadButton_MouseEnter(object sender, MouseEventArgs e) {
+            ((FilesPageViewModel) DataContext).ShowCopyrightPopup.Execute(null);
+        }
+
+        private void DownloadButton_MouseLeave(object sender, MouseEventArgs e) {
+            ((FilesPageViewModel) DataContext).HideCopyrightPopup.Execute(null);
+        }
     }
 }

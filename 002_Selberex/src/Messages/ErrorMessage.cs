@@ -11,7 +11,7 @@ namespace Selberex.Messages
 		/// <summary>
 		/// Runs the private constructor first for the defaults, then sets the given texts.
 		/// </summary>
-		public ErrorMessage(string title, string content, string details) : this()
+		public ErrorMessage(string title, string content, string details = null) : this()
 		{
 			Title = title;
 			Content = content;

@@ -9,7 +9,6 @@ namespace Selberex.NFO {
     using System.Linq;
     using Selberex.Download;
     using Ninject;
-    using Ninject.Parameters;
 
     /// <summary>
     /// Shows the text of an NFO file, either read from a local path or downloaded by file id and
@@ -159,7 +158,7 @@ namespace Selberex.NFO {
             _downloadId = 0;
 
             // Check that there wasn't an error
-            if (e.Download.Error != (ushort) Download.Error.ErrorNone) {
+            if (e.Download.Error.Value != 0) {
                 NFOContent = Strings.NfoPageViewModel_NfoPageViewModel_NfoFileOpenFailure;
                 return;
             }

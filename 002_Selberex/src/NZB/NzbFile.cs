@@ -26,7 +26,7 @@ namespace Selberex.NZB
 
         public string ReadableSize
         {
-            get { return Size.FormatSize(); }
+            get { return Util.Size.FormatSize(Size); }
         }
 
         public bool Selected

@@ -13,11 +13,10 @@ using Selberex.Protocol;
 using Selberex.Resources;
 using Selberex.Util;
 using GalaSoft.MvvmLight;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using GalaSoft.MvvmLight.Messaging;
 using Newtonsoft.Json.Linq;
 using ErrorMessage = Selberex.Messages.ErrorMessage;
-using Message = Selberex.Messages.Message;
 
 namespace Selberex.NZB
 {
@@ -35,7 +34,7 @@ namespace Selberex.NZB
         {
             // The whole file is read here and kept, because the same bytes go to the daemon twice:
             // once to analyze and again to download.
-            _nzbData = File.ReadAllBytes(nzbFilePath);
+            _nzbData = System.IO.File.ReadAllBytes(nzbFilePath);
             _nzbFileName = Path.GetFileNameWithoutExtension(nzbFilePath);
             _kernel = kernel;
 

@@ -44,5 +44,16 @@ namespace Selberex.Panes
             grid.ContextMenu.Placement = System.Windows.Controls.Primitives.PlacementMode.MousePoint;
             grid.ContextMenu.IsOpen = true;
         }
+
+        // The copyright hint shows while the pointer is on the download entry.
+        private void DownloadMenuItem_MouseEnter(object sender, MouseEventArgs e)
+        {
+            ((BrowsePageViewModel) DataContext).CopyrightPopup.Show.Execute(null);
+        }
+
+        private void DownloadMenuItem_MouseLeave(object sender, MouseEventArgs e)
+        {
+            ((BrowsePageViewModel) DataContext).CopyrightPopup.Hide.Execute(null);
+        }
     }
 }

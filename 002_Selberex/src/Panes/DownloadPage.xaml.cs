@@ -10,6 +10,8 @@ using Selberex.Models;
 
 namespace Selberex.Panes
 {
+    using Download = Selberex.Models.Download;
+
     public partial class DownloadPage : Page
     {
         public DownloadPage()
@@ -30,7 +32,7 @@ namespace Selberex.Panes
         }
 
         /// <summary>
-        /// The row number binds to the item and ItemsSource, and neither changes on insert or
+        /// The row number binds to the item and its DataGrid, and neither changes on insert or
         /// remove, so every row is refreshed on any collection change.
         /// </summary>
         private void DownloadsCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)

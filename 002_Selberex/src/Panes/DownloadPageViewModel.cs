@@ -1,7 +1,7 @@
 using System.Linq;
 using System.Windows.Input;
 using GalaSoft.MvvmLight;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using Selberex.Download;
 using Selberex.Models;
 using Selberex.Resources;
@@ -239,7 +239,7 @@ namespace Selberex.Panes
 
         private void OpenDownloadFolderExecute()
         {
-            File.OpenDirectory(SelectedDownloads.First()
+            Util.File.OpenDirectory(SelectedDownloads.First()
                                                 .DownloadDirectory);
         }
 

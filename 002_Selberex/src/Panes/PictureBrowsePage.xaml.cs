@@ -1,6 +1,8 @@
+using System.Collections.ObjectModel;
+using System.Linq;
 using System.Windows.Controls;
 using System.Windows.Input;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 
 namespace Selberex.Panes
 {
@@ -17,6 +19,13 @@ namespace Selberex.Panes
             // the view model on load.
             DataContext = pictureBrowsePageViewModel;
             InitializeComponent();
+
+            // SelectedItems cannot be bound, so the selection is handed to the model on each
+            // change; the setter refreshes the download command.
+            thumbnailList.SelectionChanged += (sender, e) =>
+            {
+                pictureBrowsePageViewModel.SelectedThumbnails = new ObservableCollection<ThumbnailImage>(thumbnailList.SelectedItems.Cast<ThumbnailImage>());
+            };
         }
         #endregion constructor
         #region Model/View

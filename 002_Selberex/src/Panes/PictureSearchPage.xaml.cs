@@ -1,3 +1,5 @@
+using System.Collections.ObjectModel;
+using System.Linq;
 using System.Windows.Input;
 
 namespace Selberex.Panes {
@@ -14,6 +16,12 @@ namespace Selberex.Panes {
             DataContext = model;
 
             InitializeComponent();
+
+            // SelectedItems cannot be bound, so the selection is handed to the model on each
+            // change; the setter refreshes the download command.
+            thumbnailList.SelectionChanged += (sender, e) => {
+                model.SelectedThumbnails = new ObservableCollection<ThumbnailImage>(thumbnailList.SelectedItems.Cast<ThumbnailImage>());
+            };
         }
 
         #region UI Event handlers

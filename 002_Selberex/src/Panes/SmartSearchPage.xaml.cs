@@ -1,7 +1,6 @@
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using Selberex.Services;
-using Selberex.ViewModels;
 
 namespace Selberex.Panes
 {
@@ -17,10 +16,33 @@ namespace Selberex.Panes
 			DataContext = _viewModel;
 
 			InitializeComponent();
+			// The SelectedItem binding carries only one item, so the full multi-selection is
+			// passed on here, as on the browse page.
+			dataGrid.SelectionChanged += (object sender, SelectionChangedEventArgs e) =>
+			{
+				viewModel.SelectedFilegroups = dataGrid.SelectedItems.Cast<IDataGridItem>();
+			};
 		}
 
 		private void DataGrid_MouseDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
 		{
+			var grid = (DataGrid) sender;
+			// A ContextMenu does not inherit the grid's DataContext, so it is handed over before
+			// opening.
+			grid.ContextMenu.DataContext = grid.DataContext;
+			grid.ContextMenu.Placement = System.Windows.Controls.Primitives.PlacementMode.MousePoint;
+			grid.ContextMenu.IsOpen = true;
+		}
+
+		// The copyright hint shows while the pointer is on the download entry.
+		private void DownloadMenuItem_MouseEnter(object sender, System.Windows.Input.MouseEventArgs e)
+		{
+			_viewModel.CopyrightPopup.Show.Execute(null);
+		}
+
+		private void DownloadMenuItem_MouseLeave(object sender, System.Windows.Input.MouseEventArgs e)
+		{
+			_viewModel.CopyrightPopup.Hide.Execute(null);
 		}
 
 		/// <summary>
@@ -29,14 +51,13 @@ namespace Selberex.Panes
 		/// </summary>
 		private void dataGrid_LoadingRow(object sender, System.Windows.Controls.DataGridRowEventArgs e)
 		{
-			var dataItem = e.Row.DataContext as Models.IDataGridItem;
+			var dataItem = e.Row.DataContext as IDataGridItem;
 			if (dataItem != null)
 			{
 				// Display new assets
 				if (_viewModel.FirstNewFilegroupId != null)
 				{
-					// The cast is reached only after the null check, so it never sees a null Id.
-					if (dataItem.Id == (int)_viewModel.FirstNewFilegroupId)
+					if (dataItem.Id == _viewModel.FirstNewFilegroupId)
 					{
 						e.Row.DetailsVisibility = System.Windows.Visibility.Visible;
 					}

@@ -208,6 +208,13 @@ namespace Selberex.PredicateEditor
             {
                 AddNewRow(result);
             }
+
+            // With no results the editor still gets the default row, as PropertiesChanged gives
+            // it, since the add button lives in a row.
+            if (_currentRow == 0 && Predicates != null && Predicates.Count > 0)
+            {
+                AddNewRow();
+            }
         }
 
         private void RemoveRow(Grid rowGrid)

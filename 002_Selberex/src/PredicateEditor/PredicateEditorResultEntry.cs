@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Selberex.Search.Predicates;
 using Newtonsoft.Json;
 
 namespace Selberex.PredicateEditor

@@ -8,7 +8,6 @@ using Selberex.Properties;
 using Selberex.Resources;
 using GalaSoft.MvvmLight.Messaging;
 using System.Linq;
-using Message = Selberex.Messages.Message;
 
 namespace Selberex.Preferences
 {

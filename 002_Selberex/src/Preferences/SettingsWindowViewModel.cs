@@ -67,14 +67,14 @@ namespace Selberex.Preferences
         public SettingsWindowViewModel(Ninject.IKernel kernel)
         {
             _kernel = kernel;
-            LogoutCommand = new GalaSoft.MvvmLight.Command.RelayCommand(LogoutExecute, CanLogout);
-            LogoutAndChangeEnvironmentCommand = new GalaSoft.MvvmLight.Command.RelayCommand(LogoutAndChangeEnvironmentExecute);
-            ResetWarningsCommand = new GalaSoft.MvvmLight.Command.RelayCommand(() =>
+            LogoutCommand = new GalaSoft.MvvmLight.CommandWpf.RelayCommand(LogoutExecute, CanLogout);
+            LogoutAndChangeEnvironmentCommand = new GalaSoft.MvvmLight.CommandWpf.RelayCommand(LogoutAndChangeEnvironmentExecute);
+            ResetWarningsCommand = new GalaSoft.MvvmLight.CommandWpf.RelayCommand(() =>
             {
                 Preferences.Instance.EnableShowDialogIfPasswordRequired();
                 Preferences.Instance.SetSuperCCSpecialEnabled(true);
             });
-            ClearSearchHistoryCommand = new GalaSoft.MvvmLight.Command.RelayCommand(() =>
+            ClearSearchHistoryCommand = new GalaSoft.MvvmLight.CommandWpf.RelayCommand(() =>
             {
                 GalaSoft.MvvmLight.Messaging.Messenger.Default.Send(new Messages.ClearSavedSearchesMessage());
             });
@@ -84,7 +84,7 @@ namespace Selberex.Preferences
                 if (args.PropertyName == "AuthenticatedUser")
                     RaisePropertyChanged("CurrentUsername");
                 if(args.PropertyName == "ContentLanguage")
-                    RaisePropertyChanged("SelectedLanguageName");
+                    RaisePropertyChanged("SelectedLanguage");
                 if (args.PropertyName == "CommentSubmitAnonymously")
                 {
                     // Both radio-style properties derive from one flag, so both are refreshed
@@ -106,8 +106,8 @@ namespace Selberex.Preferences
             // flag on, and any other level reads as off.
             FetchSetting("request_log_level", (x) => _debug = x == "DEBUG", "Debug", "log_level");
 
-            ChangeDownloadDirectory = new GalaSoft.MvvmLight.Command.RelayCommand(ChangeDownloadDirectoryExecute);
-            OpenLogFile = new GalaSoft.MvvmLight.Command.RelayCommand(OpenLogFileExecute);
+            ChangeDownloadDirectory = new GalaSoft.MvvmLight.CommandWpf.RelayCommand(ChangeDownloadDirectoryExecute);
+            OpenLogFile = new GalaSoft.MvvmLight.CommandWpf.RelayCommand(OpenLogFileExecute);
             LoadEnvironments();
 
             Preferences.Instance.OpenedSettingsWindow();
@@ -184,7 +184,7 @@ namespace Selberex.Preferences
                 if (Preferences.Instance.ContentLanguage == value.Setting) return; // nothing changed, don't notify anything
 
                 Preferences.Instance.ContentLanguage = value.Setting;
-                RaisePropertyChanged("SelectedLanguageName");
+                RaisePropertyChanged("SelectedLanguage");
                 SetLanguageOnDaemon(value.Setting);
 
                 // notify PlatformService instances
@@ -375,7 +375,7 @@ namespace Selberex.Preferences
 
         private void OpenLogFileExecute()
         {
-            System.Diagnostics.Process.Start(Preferences.Instance.DaemonLogFile);
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(Preferences.Instance.DaemonLogFile) { UseShellExecute = true });
         }
 
         #endregion

@@ -10,8 +10,8 @@ namespace Selberex.Protocol
         #region Implementation of IRequestParser
 
         /// <summary>
-        /// Only IOException is turned into a Failure response; a JSON error or a missing "status"
-        /// object still throws to the caller.
+        /// An IOException is turned into a Failure response; a body that is not JSON or has no
+        /// "status" object gives null.
         /// </summary>
         public ProtocolResponse ParseResponse(Stream stream)
         {
@@ -21,11 +21,19 @@ namespace Selberex.Protocol
                 var reader = new StreamReader(stream);
                 var json = reader.ReadToEnd();
                 var jsonResponse = JsonConvert.DeserializeObject<JsonProtocolResponse>(json);
+                if (jsonResponse == null || jsonResponse.Status == null)
+                {
+                    return null;
+                }
                 return new ProtocolResponse(jsonResponse.Status.Status, jsonResponse.Status.ErrorMessage, jsonResponse.Response);
             }
             catch (IOException ex)
             {
                 return new ProtocolResponse(ProtocolResponse.ProtocolStatus.Failure, ex.Message, null);
+            }
+            catch (JsonException)
+            {
+                return null;
             }
         }
 

@@ -46,8 +46,8 @@ namespace Selberex.Protocol
             _parser = parser;
         }
 
-        public void QueueRequest(ProtocolRequest request, SuccessDelegate successDelegate,
-                                 FailureDelegate failureDelegate, int timeout = 5 * 60 * 1000)
+        public void QueueRequest(ProtocolRequest request, SuccessDelegate successDelegate = null,
+                                 FailureDelegate failureDelegate = null, int timeout = 5 * 60 * 1000)
         {
             _request = request;
             _failureDelegate = failureDelegate;
@@ -128,16 +128,28 @@ namespace Selberex.Protocol
             }
         }
 
+        private void CallDoneAfterCancel()
+        {
+            _timeoutTimer.Dispose();
+            if (_doneCallback != null)
+            {
+                _doneCallback(this);
+            }
+        }
+
         private void GetRequestStreamCallback(IAsyncResult asynchronousResult)
         {
             try
             {
                 using (var postStream = _webRequest.EndGetRequestStream(asynchronousResult))
                 {
-                    // After Cancel, returning here means neither callback nor the done callback is
-                    // called.
+                    // After Cancel neither callback is called, but done is still signalled so the
+                    // scheduler frees the slot.
                     if (_cancel)
+                    {
+                        CallDoneAfterCancel();
                         return;
+                    }
 
                     byte[] data = _generator.GenerateRequest(_request, _configuration.AccessToken);
                     postStream.Write(data, 0, data.Length);
@@ -160,9 +172,12 @@ namespace Selberex.Protocol
             {
                 using (var response = (HttpWebResponse) _webRequest.EndGetResponse(asynchronousResult))
                 {
-                    // Same as above: a cancelled request ends without signalling done.
+                    // Same as above: a cancelled request ends with only done signalled.
                     if (_cancel)
+                    {
+                        CallDoneAfterCancel();
                         return;
+                    }
 
                     if (response.StatusCode != HttpStatusCode.OK)
                     {
@@ -182,13 +197,14 @@ namespace Selberex.Protocol
                         return;
                     }
 
-                    if (protocolResponse.Status != ProtocolResponse.ProtocolStatus.Ok)
+                    if (protocolResponse.Status != ProtocolResponse.ProtocolStatus.Success)
                     {
                         CallFailureDelegate(ProtocolConnectionError.StatusError, protocolResponse.ErrorMessage,
                                             protocolResponse);
 
-                        // These two statuses sign the user out and ask for login again, after the
-                        // request's own failure callback has been queued.
+                        // These two statuses ask for login again and sign the user out, after the
+                        // request's own failure callback has been queued. NeedAuthMessage goes
+                        // first, while the user is still signed in, so its dialog can show.
                         if (protocolResponse.Status == ProtocolResponse.ProtocolStatus.AuthorizationFailure ||
                             protocolResponse.Status == ProtocolResponse.ProtocolStatus.NoCurrentUserSet)
                         {
@@ -196,8 +212,8 @@ namespace Selberex.Protocol
                             // on the dispatcher thread.
                             _dispatcher.Invoke(new Action(() =>
                             {
-                                Messenger.Default.Send(new LoggedOutMessage());
                                 Messenger.Default.Send(new NeedAuthMessage());
+                                Messenger.Default.Send(new LoggedOutMessage());
                             }));
                         }
                         return;

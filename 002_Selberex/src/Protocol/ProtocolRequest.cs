@@ -26,7 +26,7 @@ namespace Selberex.Protocol
 		/// Parameters may be null when the method takes none, as the quota request shows. Priority
 		/// defaults to normal.
 		/// </summary>
-		public ProtocolRequest(string service, string method, IDictionary<string, object> parameters,
+		public ProtocolRequest(string service, string method, IDictionary<string, object> parameters = null,
 			RequestPriority requestPriority = RequestPriority.PriorityNormal)
 		{
 			_service = service;

@@ -34,18 +34,18 @@ namespace Selberex.Protocol
         /// The dictionary is kept as passed in, so later changes to it by the caller are visible
         /// through Parameter.
         /// </summary>
-        private readonly IDictionary<string, object> _parameter;
+        private readonly IDictionary<string, dynamic> _parameter;
 
         private readonly ProtocolStatus _status;
 
-        public ProtocolResponse(ProtocolStatus status, String errorMessage, IDictionary<string, object> parameter)
+        public ProtocolResponse(ProtocolStatus status, String errorMessage, IDictionary<string, dynamic> parameter)
         {
             _status = status;
             _errorMessage = errorMessage;
             _parameter = parameter;
         }
 
-        public IDictionary<String, object> Parameter
+        public IDictionary<String, dynamic> Parameter
         {
             get { return _parameter; }
         }

@@ -30,7 +30,7 @@ namespace Selberex.Protocol
 
         private readonly object _lockObject = new object();
 
-        private readonly PriorityQueue<ProtocolRequest.RequestPriority, ProtocolConnection> _priorityQueue = new PriorityQueue<ProtocolRequest.RequestPriority, ProtocolConnection>();
+        private readonly Selberex.Util.PriorityQueue<ProtocolRequest.RequestPriority, ProtocolConnection> _priorityQueue = new Selberex.Util.PriorityQueue<ProtocolRequest.RequestPriority, ProtocolConnection>();
         private readonly IList<ProtocolConnection> _runningRequests = new List<ProtocolConnection>();
 
         /// <summary>

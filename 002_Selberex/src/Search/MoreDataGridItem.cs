@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
+using GalaSoft.MvvmLight.CommandWpf;
 using Selberex.Resources;
 using Selberex.Views;
 
@@ -27,16 +28,16 @@ namespace Selberex.Search {
         }
 
         /// <summary>
-        /// Click handlers are added, not replaced, so configure each button pair once. Both
-        /// commands must be set before a click, or the handler throws.
+        /// The buttons' commands are replaced, so a recycled button runs only this row's loads.
+        /// Both commands must be set before a click, or the command throws.
         /// </summary>
         public void ConfigureButton(Button moreButton, Button allButton) {
             // The format string takes NextLoadResultCount as its argument.
             moreButton.Content = string.Format(Strings.SearchDataGridItem_ConfigureButton_LoadMoreResults,
                 NextLoadResultCount);
-            moreButton.Click += delegate { LoadMoreCommand(); };
+            moreButton.Command = new RelayCommand(() => LoadMoreCommand());
             allButton.Content = Strings.SearchDataGridItem_ConfigureButton_LoadAllResults;
-            allButton.Click += delegate { LoadAllCommand(); };
+            allButton.Command = new RelayCommand(() => LoadAllCommand());
         }
 
         #endregion

@@ -6,7 +6,7 @@ using Selberex.Util;
 
 namespace Selberex.Search {
 	public class SearchFileDataGridItem : FileDataGridItem {
-		public SearchFileDataGridItem(File file) : base(file) {
+		public SearchFileDataGridItem(Models.File file) : base(file) {
 		}
 
 		public string SearchString { get; set; }

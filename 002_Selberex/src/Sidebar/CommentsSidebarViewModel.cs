@@ -1,5 +1,5 @@
 using GalaSoft.MvvmLight;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using GalaSoft.MvvmLight.Messaging;
 using Selberex.Messages;
 using Selberex.Models;
@@ -7,7 +7,6 @@ using Selberex.Preferences;
 using Selberex.Protocol;
 using Selberex.Resources;
 using Selberex.Sidebar;
-using Selberex.View;
 using Ninject;
 using System;
 using System.Collections.Generic;

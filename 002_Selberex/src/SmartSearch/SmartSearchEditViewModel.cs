@@ -4,7 +4,7 @@ namespace Selberex.SmartSearch
     using System.Collections.Generic;
     using System.Windows.Input;
     using GalaSoft.MvvmLight;
-    using GalaSoft.MvvmLight.Command;
+    using GalaSoft.MvvmLight.CommandWpf;
     using Selberex.PredicateEditor;
     using Selberex.Protocol;
     using Selberex.SmartSearch.Messages;

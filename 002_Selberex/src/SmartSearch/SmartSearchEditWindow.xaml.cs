@@ -1,7 +1,6 @@
 using System;
 using Selberex.PredicateEditor;
 using Selberex.Search;
-using Selberex.Search.Predicates;
 using MahApps.Metro.Controls;
 
 namespace Selberex.SmartSearch

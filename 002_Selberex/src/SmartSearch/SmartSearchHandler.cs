@@ -11,7 +11,6 @@ using Selberex.Protocol;
 using Selberex.Resources;
 using Selberex.SmartSearch.Messages;
 using Ninject;
-using Ninject.Parameters;
 using Newtonsoft.Json.Linq;
 
 namespace Selberex.SmartSearch
@@ -163,7 +162,7 @@ namespace Selberex.SmartSearch
             SendAddOrUpdateRequest(parameters, delegate(ProtocolResponse response)
                 {
                     // change the id to the id the server gave us
-                    NavigationEntry navigationItem = AddSmartSearchNavigation(((JValue)response.Parameter["id"]).Value<int>(), message.Name, message.Query);
+                    NavigationEntry navigationItem = AddSmartSearchNavigation((int)response.Parameter["id"], message.Name, message.Query);
 
                     // Runs after the add, so the list count is at least one and the help entry is
                     // removed if present.

@@ -6,7 +6,6 @@ namespace Selberex.SmartSearch {
     using log4net;
     using Selberex.Protocol;
     using Ninject;
-    using Ninject.Parameters;
 
     /// <summary>
     /// Sends requests to web server for updating smart searches

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Windows;
-using ExtensionMethods;
 using Selberex.Models;
 using Selberex.Thumbnails;
 using Selberex.Util;

@@ -69,7 +69,7 @@ namespace Selberex.Util {
       
       _libraryPlaceholderImage = new DrawingImage(
         new GeometryDrawing(accentColorTranslucent, new Pen(accentColorTranslucent, 0.0),
-          new RectangleGeometry(new Rect(0, 0, 100, 100))));
+          new RectangleGeometry(new System.Windows.Rect(0, 0, 100, 100))));
 
       return _libraryPlaceholderImage;
     }

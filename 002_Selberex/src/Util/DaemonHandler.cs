@@ -159,7 +159,7 @@ namespace Selberex.Util
         /// </summary>
         private void HandlePidFile(string pidfile)
         {
-            if (!File.Exists(pidfile))
+            if (!System.IO.File.Exists(pidfile))
             {
                 return;
             }
@@ -168,7 +168,7 @@ namespace Selberex.Util
             {
                 // Any bad pid text, missing process or kill failure lands in the catch below and
                 // is ignored.
-                int pid = int.Parse(File.ReadAllText(pidfile));
+                int pid = int.Parse(System.IO.File.ReadAllText(pidfile));
                 Process process = Process.GetProcessById(pid);
                 if (process.ProcessName.Equals(Settings.Default.DaemonName))
                 {

@@ -100,10 +100,10 @@ namespace Selberex.Util
         private static void AddStackFrame(List<StackFrameInfo> stackFrames, StackFrame stackFrame)
         {
             var mi = stackFrame.GetMethod();
-            // The COM interop interfaces are used as type tests to tell methods from constructors;
-            // anything else gets a "?" return type in the signature.
-            var methodInfo = mi as _MethodInfo;
-            var constructorInfo = mi as _ConstructorInfo;
+            // Type tests tell methods from constructors; anything else gets a "?" return type in
+            // the signature.
+            var methodInfo = mi as System.Reflection.MethodInfo;
+            var constructorInfo = mi as System.Reflection.ConstructorInfo;
 
             var parameters = new StringBuilder();
             foreach (var parameterInfo in mi.GetParameters())

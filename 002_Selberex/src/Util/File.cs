@@ -17,7 +17,7 @@ namespace Selberex.Util {
                 return;
             }
             var start = new System.Diagnostics.Process {
-                StartInfo = {FileName = directory}
+                StartInfo = {FileName = directory, UseShellExecute = true}
             };
 
             try {

@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using InAppNotification;
 using Selberex.Messages;
 using Selberex.Navigation;
@@ -59,7 +59,7 @@ namespace Selberex.Util
                 // layout to have run, or ActualWidth is zero.
                 _searchHelp.Show(MainGrid,
                     SearchBox.TranslatePoint(
-                        new Point(SearchBox.ActualWidth/2, SearchBox.ActualHeight),
+                        new System.Windows.Point(SearchBox.ActualWidth/2, SearchBox.ActualHeight),
                         MainGrid));
                 // The first key pressed in the search box closes the hint and unhooks this
                 // handler.
@@ -76,7 +76,7 @@ namespace Selberex.Util
                 _settingsHelp.Command = new RelayCommand(_settingsHelp.Close);
                 _settingsHelp.Show(MainGrid,
                     SettingsButton.TranslatePoint(
-                        new Point(SettingsButton.ActualWidth/2, SettingsButton.ActualHeight),
+                        new System.Windows.Point(SettingsButton.ActualWidth/2, SettingsButton.ActualHeight),
                         MainGrid));
                 SettingsButton.PreviewMouseDown += OnSettingsButtonOnPreviewMouseDown;
             }
@@ -103,7 +103,7 @@ namespace Selberex.Util
             // bail-out below is taken, the library hint is never shown.
             Messenger.Default.Unregister<DownloadFinishedMessage>(this);
 
-            var point = new Point(0, 0);
+            var point = new System.Windows.Point(0, 0);
             foreach (var item in NavigationView.Items)
             {
                 if (item == Navigation.Navigation.LibraryNavigationEntry)
@@ -111,7 +111,7 @@ namespace Selberex.Util
                     var container = NavigationView.ItemContainerGenerator.ContainerFromItem(item) as ListBoxItem;
                     if (container != null)
                     {
-                        point = container.TranslatePoint(new Point(container.ActualWidth/2, container.ActualHeight),
+                        point = container.TranslatePoint(new System.Windows.Point(container.ActualWidth/2, container.ActualHeight),
                             MainGrid);
                         break;
                     }

@@ -40,7 +40,7 @@ namespace Selberex.Util
                     // GetValue(null) reads the key's default value; if that value is missing,
                     // ToString throws, and Start wraps the exception.
                     string path = registryKey.GetValue(null).ToString();
-                    if (string.IsNullOrEmpty(path) || !File.Exists(path))
+                    if (string.IsNullOrEmpty(path) || !System.IO.File.Exists(path))
                     {
                         // empty or malformed path, or executable not there
                         return null;
@@ -116,7 +116,7 @@ namespace Selberex.Util
             // here deletes these files.
             string tempFilePath = Path.Combine(Preferences.Preferences.Instance.GetTempDirectory, Guid.NewGuid().ToString() + ".m3u");
             // M3U format: one path per line, separated with CRLF.
-            File.WriteAllText(tempFilePath, string.Join("\r\n", files));
+            System.IO.File.WriteAllText(tempFilePath, string.Join("\r\n", files));
             return tempFilePath;
         }
 
@@ -140,7 +140,7 @@ namespace Selberex.Util
 
         private static void StartWithExplorer(string playlist)
         {
-            Process.Start(playlist);
+            Process.Start(new ProcessStartInfo(playlist) { UseShellExecute = true });
         }
     }
 }

@@ -28,9 +28,7 @@ namespace Selberex.Util
             }
             set
             {
-                // This checks the current stored value, not the incoming one, so a value outside
-                // 0.0 to 1.0 is accepted.
-                if (_deletePercentage < 0.0 || _deletePercentage > 1.0)
+                if (value < 0.0 || value > 1.0)
                 {
                     throw new ArgumentException("DeletePercentage can only be 0.00 to 1.00");
                 }

@@ -1,7 +1,7 @@
 using System.Diagnostics;
 using System.Windows;
 using System.Windows.Input;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using Selberex.Preferences;
 
 namespace Selberex.Util {
@@ -41,7 +41,7 @@ namespace Selberex.Util {
 		/// </summary>
 		private void ShowPromotion() {
 			_superCCSpecialDialog.Close();
-			Process.Start(_url);
+			Process.Start(new ProcessStartInfo(_url) { UseShellExecute = true });
 			SaveDontShowDialogResult();
 		}
 	}

@@ -22,7 +22,7 @@ namespace Selberex.Util
 
         public static string FormatTimeDuration(TimeSpan timeSpan, FormatMode formatMode)
         {
-            if (formatMode == FormatMode.Short)
+            if (formatMode == FormatMode.FormatModeShort)
             {
                 // Short mode gives fixed text under a minute and minutes under an hour. Past that
                 // it shows hours plus the remaining minutes; 90 minutes gives TotalHours 1.5 and

@@ -6,12 +6,11 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using GalaSoft.MvvmLight;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using GalaSoft.MvvmLight.Messaging;
 using Selberex.Download;
 using Selberex.Messages;
 using Selberex.Models;
-using Selberex.Models.Files;
 using Selberex.Protocol;
 using Selberex.Thumbnails;
 using Selberex.Util;
@@ -87,9 +86,9 @@ namespace Selberex.VideoPreview {
 
         private void RemoveDownload() {
             if (_downloadId != null) {
-                // The download's files are trashed; the id is cleared so later calls, such as the
-                // Closing handler after AbortAndClose, do nothing.
-                Kernel.Get<IDownloadService>().RemoveDownload((long)_downloadId, trash: true);
+                // The download is removed without a user notice; the id is cleared so later calls,
+                // such as the Closing handler after AbortAndClose, do nothing.
+                Kernel.Get<IDownloadService>().RemoveDownload((long)_downloadId, notifyUser: false);
                 _downloadId = null;
             }
         }
@@ -113,8 +112,8 @@ namespace Selberex.VideoPreview {
             downloadStatus.DownloadStateChanged += DownloadStatusOnDownloadStateChanged;
             downloadStatus.DownloadUpdated += DownloadStatusOnDownloadUpdated;
 
-            Kernel.Get<IDownloadService>().DownloadFilegroup(Filegroup.Id, preview: true, overrideOptions: true,
-                success: SuccessCallback);
+            Kernel.Get<IDownloadService>().DownloadFilegroup(Filegroup.Id, intoTmp: true, videoPreview: true,
+                successCallback: SuccessCallback);
             StatusText = Resources.Strings.VideoPreviewWindowViewModel_StartingDownloadMessage;
             Progress = 0;
         }
@@ -238,7 +237,7 @@ namespace Selberex.VideoPreview {
 
             try {
                 // Start the player
-                MediaPlayer.Start(MediaPlayer.PlayerMode.StartWithVLC, MediaPlayer.Mode.Broken, filenames);
+                Util.MediaPlayer.Start(Util.MediaPlayer.PlayerMode.StartWithVLC, Util.MediaPlayer.Mode.Broken, filenames);
             } catch (MediaPlayerException message) {
                 Messenger.Default.Send(new ErrorMessage(Resources.Strings.MediaPlayerExecuteCommandGenerator_GenerateCommand_Title, Resources.Strings.MediaPlayerExecuteCommandGenerator_Message, message.InnerException.Message));
             }

@@ -11,6 +11,8 @@ using System.Windows.Documents;
 using System.Windows.Media;
 namespace Selberex.Views
 {
+    using Download = Selberex.Models.Download;
+
     public partial class DownloadFinishedView : UserControl , IDownloadViewText
     {
         /// <summary>

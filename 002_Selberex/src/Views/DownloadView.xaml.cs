@@ -119,7 +119,7 @@ namespace Selberex.Views {
       // The clicked element's DataContext must be the Download; a different type throws on the
       // cast.
       var download = (Download) ((FrameworkElement) sender).DataContext;
-      File.OpenDirectory(download.DownloadDirectory);
+      Util.File.OpenDirectory(download.DownloadDirectory);
     }
 
     private void RetryButtonClicked(object sender, RoutedEventArgs e) {

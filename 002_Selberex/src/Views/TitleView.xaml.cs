@@ -23,7 +23,7 @@ namespace Selberex.Views
         /// the callback copies the value into the inner text block.
         /// </summary>
         public static readonly DependencyProperty TextProperty =
-            TextBox.TextProperty.AddOwner(typeof(TitleView), new PropertyMetadata(TextChangedCallback));
+            TextBox.TextProperty.AddOwner(typeof(TitleView), new FrameworkPropertyMetadata(TextChangedCallback));
 
         public static readonly DependencyProperty InlinesProperty =
             DependencyProperty.Register("Inlines", typeof(IEnumerable<Inline>), typeof(TitleView),

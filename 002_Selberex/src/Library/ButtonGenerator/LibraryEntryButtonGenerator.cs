@@ -4,7 +4,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using Selberex.Models;
-using Selberex.Util.MediaPlayer;
+using static Selberex.Util.MediaPlayer;
 using Selberex.Views;
 
 namespace Selberex.Library.ButtonGenerator

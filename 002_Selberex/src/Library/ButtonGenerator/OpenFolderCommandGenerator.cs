@@ -5,7 +5,7 @@ using Selberex.Library.ButtonGenerator;
 using Selberex.Messages;
 using Selberex.Models;
 
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using GalaSoft.MvvmLight.Messaging;
 using Selberex.Resources;
 using Selberex.Util;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Selberex.Models;
 using Selberex.Panes;
-using Selberex.Settings;
 using Selberex.Views;
 
 namespace Selberex.Library.ButtonGenerator

@@ -1,0 +1,6 @@
+namespace Selberex.Views
+{
+    public delegate void RatingSelectedHandler(object sender, RatingSelectedHandlerArgs args);
+
+    public delegate void LanguageRatingSelectedHandler(object sender, LanguageRatingSelectedHandlerArgs args);
+}
