@@ -1973,6 +1973,18 @@ namespace Selberex.Resources {
             }
         }
         
+        public static string Time_DistanceOfTimeInWords_minute {
+            get {
+                return ResourceManager.GetString("Time_DistanceOfTimeInWords_minute", resourceCulture);
+            }
+        }
+        
+        public static string Time_DistanceOfTimeInWords_minutes {
+            get {
+                return ResourceManager.GetString("Time_DistanceOfTimeInWords_minutes", resourceCulture);
+            }
+        }
+        
         public static string Time_DistanceOfTimeInWords_month {
             get {
                 return ResourceManager.GetString("Time_DistanceOfTimeInWords_month", resourceCulture);

@@ -32,7 +32,7 @@ namespace Selberex.Util
                 if (timeSpan.TotalMinutes < 60)
                     return String.Format(Strings.Time_FormatTimeDuration_Short_OnlyMinutes, timeSpan.TotalMinutes);
 
-                return String.Format(Strings.Time_FormatTimeDuration_Short_HourMinutes, timeSpan.TotalHours,
+                return String.Format(Strings.Time_FormatTimeDuration_Short_HourMinutes, (int) timeSpan.TotalHours,
                                      timeSpan.Minutes);
             }
 
@@ -49,7 +49,7 @@ namespace Selberex.Util
             if (Math.Abs(timeSpan.TotalHours - 1) < .1)
                 return String.Format(Strings.Time_FormatTimeDuration_Long_1HourXMinutes, timeSpan.TotalMinutes);
 
-            return String.Format(Strings.Time_FormatTimeDuration_Long_HourMinutes, timeSpan.TotalHours,
+            return String.Format(Strings.Time_FormatTimeDuration_Long_HourMinutes, (int) timeSpan.TotalHours,
                                  timeSpan.Minutes);
         }
 
@@ -70,8 +70,8 @@ namespace Selberex.Util
             {
                 value = (int) delta.TotalMinutes;
                 unit = value == 1
-                           ? Strings.Time_DistanceOfTimeInWords_day
-                           : Strings.Time_DistanceOfTimeInWords_days;
+                           ? Strings.Time_DistanceOfTimeInWords_minute
+                           : Strings.Time_DistanceOfTimeInWords_minutes;
             }
             else if (delta.TotalSeconds < 24*60*60)
             {
