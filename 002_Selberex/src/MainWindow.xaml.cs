@@ -249,6 +249,8 @@ namespace Selberex {
 
 		private void LoggedOut(LoggedOutMessage obj) {
 			HideColumns();
+			// Cleared so that selecting the search entry again after the next login shows it
+			navigationView.SelectedItem = null;
 			ShowLoginForm();
 			// The columns are hidden and the login page shown before the authenticated user is
 			// cleared.

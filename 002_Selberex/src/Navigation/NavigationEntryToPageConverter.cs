@@ -7,6 +7,11 @@ namespace Selberex.Navigation
             // The parameter must be a NavigationCache and the value a NavigationEntry; anything
             // else throws InvalidCastException.
             var entryCache = (NavigationCache)parameter;
+            // With no entry chosen the shown page stays.
+            if (value == null)
+            {
+                return System.Windows.Data.Binding.DoNothing;
+            }
             return entryCache.GetNavigationTarget((NavigationEntry)value);
         }
 

@@ -214,6 +214,7 @@ namespace Selberex.Panes
                 // The sidebar pages are rebuilt on every set, including when the same item or null
                 // is set.
                 _sidebarPageHandler.RenewSidebarPages(value);
+                RaisePropertyChanged("SelectedFilegroup");
             }
         }
 

@@ -155,6 +155,7 @@ namespace Selberex.Panes
             {
                 _selectedFilegroup = value;
                 _sidebarPageHandler.RenewSidebarPages(value);
+                RaisePropertyChanged("SelectedFilegroup");
             }
         }
 

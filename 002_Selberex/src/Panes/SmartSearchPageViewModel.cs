@@ -224,6 +224,7 @@ namespace Selberex.Panes
 			{
 				_selectedFilegroup = value;
 				_sidebarPageHandler.RenewSidebarPages(value);
+				RaisePropertyChanged("SelectedFilegroup");
 			}
 		}
 

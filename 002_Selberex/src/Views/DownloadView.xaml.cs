@@ -301,6 +301,11 @@ namespace Selberex.Views {
     }
 
     private void DownloadDidChange(Download download) {
+      // WPF sets the property back to null when the download's row leaves the list.
+      if (download == null) {
+        return;
+      }
+
       // Ratings are offered only for file groups; for any other source the finished panel hides
       // them.
       if (download.DownloadSource != "download_source_index_filegroup") {
