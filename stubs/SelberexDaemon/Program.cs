@@ -4,7 +4,11 @@
 // taken, and answers each POST /<service> {method, access_token, parameters} with
 // {"status":{"status":0,"error_message":null},"response":{...}} holding plain values: empty
 // lists, false, 0, "". Sign-in is accepted, the quota is reported as used up (unpaid), and a
-// method it does not know answers status 3 (MethodNotFound).
+// method it does not know answers status 3 (MethodNotFound). The movies, forum and text-group
+// pages and the offer popup are switched on, and every address it hands out (account, Facebook,
+// movies, forum, text groups, offer) points at this stand-in itself: GET /json/groups answers one
+// placeholder text group in the shape TextGroupViewModel reads, any other GET a short HTML page
+// that says it is the stand-in's page. A request it cannot read answers status 400.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -25,6 +29,11 @@ namespace SelberexDaemon
         private static readonly object[] None = new object[0];
 
         private static readonly Dictionary<string, object> Empty = new Dictionary<string, object>();
+
+        // The port the client starts it with (--listen-port); the addresses it hands out are its own.
+        private static readonly string[] Args = Environment.GetCommandLineArgs();
+        private static readonly int Port = int.Parse(Args[Array.IndexOf(Args, "--listen-port") + 1]);
+        private static readonly string Site = "http://127.0.0.1:" + Port + "/";
 
         private static Dictionary<string, object> R(params object[] pairs)
         {
@@ -49,17 +58,17 @@ namespace SelberexDaemon
             { "daemon/ping", R("pong", true, "pid", Environment.ProcessId) },
             { "daemon/shutdown", Empty },
             { "daemon/get_autoupdate_url", R("url", "") },
-            { "daemon/get_super_cc_special", R("enabled", false, "url", "", "threshold", 0) },
-            { "daemon/get_member_account_link", R("value", "") },
-            { "daemon/get_facebook_url", R("value", "") },
+            // The offer popup opens, but with threshold 0 the quota stays unpaid.
+            { "daemon/get_super_cc_special", R("enabled", true, "url", Site + "super_cc_special", "threshold", 0) },
+            { "daemon/get_member_account_link", R("value", Site + "account") },
+            { "daemon/get_facebook_url", R("value", Site + "facebook") },
             { "daemon/get_error_report_url", R("value", "") },
-            // The pages are off, so the client never asks for their URLs.
-            { "daemon/get_movies_enabled", R("value", false) },
-            { "daemon/get_forums_enabled", R("value", false) },
-            { "daemon/get_textgroups_enabled", R("value", false) },
-            { "daemon/get_movies_url", R("value", "") },
-            { "daemon/get_forum_url", R("value", "") },
-            { "daemon/get_textgroups_base_url", R("value", "") },
+            { "daemon/get_movies_enabled", R("value", true) },
+            { "daemon/get_forums_enabled", R("value", true) },
+            { "daemon/get_textgroups_enabled", R("value", true) },
+            { "daemon/get_movies_url", R("value", Site + "movies") },
+            { "daemon/get_forum_url", R("value", Site + "forum") },
+            { "daemon/get_textgroups_base_url", R("value", Site + "textgroups/") },
             { "daemon/set_preferred_language", Empty },
             { "daemon/unset_preferred_language", Empty },
             { "daemon/get_par2_enabled", R("value", false) },
@@ -121,8 +130,7 @@ namespace SelberexDaemon
 
         private static int Main(string[] args)
         {
-            int port = int.Parse(args[Array.IndexOf(args, "--listen-port") + 1]);
-            var listener = new TcpListener(IPAddress.Loopback, port);
+            var listener = new TcpListener(IPAddress.Loopback, Port);
             try
             {
                 listener.Start();
@@ -150,32 +158,54 @@ namespace SelberexDaemon
                     string requestLine;
                     while ((requestLine = ReadLine(stream)) != null && requestLine.Length > 0)
                     {
-                        int length = 0;
-                        string header;
-                        while ((header = ReadLine(stream)) != null && header.Length > 0)
+                        string[] request = requestLine.Split(' ');
+                        string service, method;
+                        try
                         {
-                            if (header.StartsWith("Content-Length:", StringComparison.OrdinalIgnoreCase))
+                            int length = 0;
+                            string header;
+                            while ((header = ReadLine(stream)) != null && header.Length > 0)
                             {
-                                length = int.Parse(header.Substring(15).Trim());
+                                if (header.StartsWith("Content-Length:", StringComparison.OrdinalIgnoreCase))
+                                {
+                                    length = int.Parse(header.Substring(15).Trim());
+                                }
                             }
-                        }
-                        var body = new byte[length];
-                        stream.ReadExactly(body, 0, length);
+                            var body = new byte[length];
+                            stream.ReadExactly(body, 0, length);
 
-                        string service = requestLine.Split(' ')[1].Trim('/');
-                        string method = JsonDocument.Parse(body).RootElement.GetProperty("method").GetString();
+                            service = request[1].Trim('/');
+                            if (request[0] == "GET")
+                            {
+                                // The stand-in's own pages: what a browser or TextGroupViewModel asks for.
+                                if (service == "json/groups")
+                                {
+                                    Write(stream, "200 OK", "application/json", JsonSerializer.SerializeToUtf8Bytes(
+                                        new Dictionary<string, object> { { "1", R("Name", "Stand-in text group", "Id", "1") } }));
+                                }
+                                else
+                                {
+                                    Write(stream, "200 OK", "text/html; charset=utf-8", Encoding.UTF8.GetBytes(
+                                        "<!DOCTYPE html><html><head><title>Daemon stand-in</title></head><body><p>This is a page of the " +
+                                        "download daemon stand-in (" + WebUtility.HtmlEncode(request[1]) + "), not the real site.</p></body></html>"));
+                                }
+                                continue;
+                            }
+                            method = JsonDocument.Parse(body).RootElement.GetProperty("method").GetString();
+                        }
+                        catch (Exception e) when (!(e is IOException))
+                        {
+                            // Not a request it can read: answered and the connection closed, the stand-in goes on.
+                            Write(stream, "400 Bad Request", "text/plain", Encoding.ASCII.GetBytes("Bad request"));
+                            return;
+                        }
                         Dictionary<string, object> response;
                         int status = Answers.TryGetValue(service + "/" + method, out response) ? 0 : 3;
-                        byte[] answer = JsonSerializer.SerializeToUtf8Bytes(new Dictionary<string, object>
+                        Write(stream, "200 OK", "application/json", JsonSerializer.SerializeToUtf8Bytes(new Dictionary<string, object>
                         {
                             { "status", new Dictionary<string, object> { { "status", status }, { "error_message", status == 0 ? null : "Method not found" } } },
                             { "response", response ?? Empty },
-                        });
-                        byte[] head = Encoding.ASCII.GetBytes(
-                            "HTTP/1.1 200 OK\r\nContent-Type: application/json\r\nContent-Length: " + answer.Length + "\r\n\r\n");
-                        stream.Write(head, 0, head.Length);
-                        stream.Write(answer, 0, answer.Length);
-                        stream.Flush();
+                        }));
 
                         if (status == 0 && service + "/" + method == "daemon/shutdown")
                         {
@@ -188,6 +218,15 @@ namespace SelberexDaemon
                     // The client closed the connection.
                 }
             }
+        }
+
+        private static void Write(Stream stream, string status, string contentType, byte[] content)
+        {
+            byte[] head = Encoding.ASCII.GetBytes(
+                "HTTP/1.1 " + status + "\r\nContent-Type: " + contentType + "\r\nContent-Length: " + content.Length + "\r\n\r\n");
+            stream.Write(head, 0, head.Length);
+            stream.Write(content, 0, content.Length);
+            stream.Flush();
         }
 
         private static string ReadLine(Stream stream)

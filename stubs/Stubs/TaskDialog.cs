@@ -1,8 +1,10 @@
 // Stand-in for TaskDialogInterop, which no registry here serves: a small WPF dialog that shows
 // the title, main instruction, content, details and footer, a verification check box and the
 // command or common buttons, and returns what the user pressed.
+using System;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Interop;
 
 namespace TaskDialogInterop
 {
@@ -63,16 +65,21 @@ namespace TaskDialogInterop
         public static TaskDialogResult Show(TaskDialogOptions options)
         {
             var result = new TaskDialogResult();
+            // WPF refuses an owner that has not been shown yet (it has no handle), as while the
+            // main window is still being built; such a dialog is centred on the screen instead.
+            var owner = options.Owner != null && new WindowInteropHelper(options.Owner).Handle != IntPtr.Zero
+                ? options.Owner
+                : null;
             var window = new Window
                 {
                     Title = options.Title ?? string.Empty,
                     SizeToContent = SizeToContent.WidthAndHeight,
                     MaxWidth = 520,
                     ResizeMode = ResizeMode.NoResize,
-                    WindowStartupLocation = options.Owner != null
+                    WindowStartupLocation = owner != null
                         ? WindowStartupLocation.CenterOwner
                         : WindowStartupLocation.CenterScreen,
-                    Owner = options.Owner
+                    Owner = owner
                 };
             var panel = new StackPanel { Margin = new Thickness(16) };
             AddText(panel, options.MainIcon == VistaTaskDialogIcon.Error ? "\u26D4 " + options.MainInstruction : options.MainInstruction, 15, FontWeights.SemiBold);

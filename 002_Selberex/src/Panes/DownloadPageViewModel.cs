@@ -148,7 +148,7 @@ namespace Selberex.Panes
         private bool CanMoveDown()
         {
             // Moving is blocked only when exactly one item is selected and it is already last.
-            // Multiple selections and a null selection leave the command enabled.
+            // Multiple selections and an empty selection leave the command enabled.
             return !(SelectedDownloads != null && SelectedDownloads.Count() == 1 && IsBottom(SelectedDownloads.First()));
         }
 
@@ -178,10 +178,10 @@ namespace Selberex.Panes
         }
 
         /// <summary>
-        /// This can be null until the view sets it, which is why the Can* checks test for null
-        /// first.
+        /// This is empty until the view sets it on the grid's first selection change, so the
+        /// commands can run before any row was selected.
         /// </summary>
-        public System.Collections.Generic.IEnumerable<Download> SelectedDownloads { get; set; }
+        public System.Collections.Generic.IEnumerable<Download> SelectedDownloads { get; set; } = Enumerable.Empty<Download>();
 
         public RelayCommand RemoveDownloadsCommand { get; private set; }
         public RelayCommand ResumeAllDownloadsCommand { get; private set; }

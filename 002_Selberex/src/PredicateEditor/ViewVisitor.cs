@@ -44,9 +44,10 @@ namespace Selberex.PredicateEditor
 
         public void Visit(DatePredicate datePredicate)
         {
-            // The result is in the format Time.ISO8601Date writes.
+            // The result is in the format Time.ISO8601Date writes: local time with a literal Z,
+            // so the Z is quoted and not read as UTC.
             DateTime date;
-            if (_result == null || !DateTime.TryParseExact(_result.Result, @"yyyy-MM-ddTHH:mm:ssZ", CultureInfo.CurrentCulture, DateTimeStyles.None, out date))
+            if (_result == null || !DateTime.TryParseExact(_result.Result, @"yyyy-MM-ddTHH:mm:ss'Z'", CultureInfo.CurrentCulture, DateTimeStyles.None, out date))
             {
                 date = datePredicate.DefaultDate;
             }

@@ -179,7 +179,7 @@ namespace Selberex.Properties {
         }
 
         [global::System.Configuration.UserScopedSetting]
-        [global::System.Configuration.DefaultSettingValue("")]
+        [global::System.Configuration.DefaultSettingValue("Selberex.Sidebar.FilegroupDetailsSidebarPage,Selberex.Sidebar.CommentsSidebarPage,Selberex.Sidebar.MessageSidebarPage")]
         public string SidebarPriorities {
             get { return (string) this["SidebarPriorities"]; }
             set { this["SidebarPriorities"] = value; }

@@ -202,9 +202,10 @@ namespace Selberex.Protocol
                         CallFailureDelegate(ProtocolConnectionError.StatusError, protocolResponse.ErrorMessage,
                                             protocolResponse);
 
-                        // These two statuses ask for login again and sign the user out, after the
-                        // request's own failure callback has been queued. NeedAuthMessage goes
-                        // first, while the user is still signed in, so its dialog can show.
+                        // These two statuses sign the user out and ask for login again, after the
+                        // request's own failure callback has been queued. LoggedOutMessage goes
+                        // first: the session ends on the login page, and NeedAuthMessage then finds
+                        // no signed-in user, so a poll that keeps failing opens no stack of dialogs.
                         if (protocolResponse.Status == ProtocolResponse.ProtocolStatus.AuthorizationFailure ||
                             protocolResponse.Status == ProtocolResponse.ProtocolStatus.NoCurrentUserSet)
                         {
@@ -212,8 +213,8 @@ namespace Selberex.Protocol
                             // on the dispatcher thread.
                             _dispatcher.Invoke(new Action(() =>
                             {
-                                Messenger.Default.Send(new NeedAuthMessage());
                                 Messenger.Default.Send(new LoggedOutMessage());
+                                Messenger.Default.Send(new NeedAuthMessage());
                             }));
                         }
                         return;
