@@ -150,6 +150,8 @@ namespace InAppNotification
             if (_popup != null)
             {
                 _popup.IsOpen = false;
+                // The control is taken out of the old popup, so the next Show can host it again.
+                _popup.Child = null;
                 _popup = null;
             }
         } 

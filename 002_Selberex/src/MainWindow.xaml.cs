@@ -157,9 +157,9 @@ namespace Selberex {
 			}
 			else {
 				TaskbarItemInfo.ProgressState = TaskbarItemProgressState.Normal;
-				// Sets the taskbar fraction as Min plus Current divided by Max; with Min 0,
+				// Sets the taskbar fraction as (Current - Min) / (Max - Min); with Min 0,
 				// Current 30 and Max 120 the taskbar shows 0.25 of the bar filled.
-				TaskbarItemInfo.ProgressValue = obj.Min + obj.Current/obj.Max;
+				TaskbarItemInfo.ProgressValue = (obj.Current - obj.Min)/(obj.Max - obj.Min);
 			}
 		}
 

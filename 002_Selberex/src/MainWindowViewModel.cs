@@ -40,6 +40,7 @@ namespace Selberex
         private readonly IKernel _kernel;
         private readonly DaemonHandler _daemonHandler;
         private readonly IList<NavigationEntry> _dynamicallyLoadedEntries = new List<NavigationEntry>();
+        private NavigationLoader _navigationLoader;
         private readonly ObservableCollection<NavigationEntry> _navigationEntriesList =
             new ObservableCollection<NavigationEntry>(Navigation.Navigation.StaticNavigationEntries());
         private readonly IList<QueueNzbMessage> _preAuthNzbMessages = new List<QueueNzbMessage>();
@@ -610,8 +611,12 @@ namespace Selberex
             }
             _dynamicallyLoadedEntries.Clear();
             var navigationLoader = new NavigationLoader(App.Kernel);
+            // Only the latest load adds its entries, so reloads that overlap leave no duplicates.
+            _navigationLoader = navigationLoader;
             navigationLoader.LoadNavigation(list =>
                                                 {
+                                                    if (navigationLoader != _navigationLoader)
+                                                        return;
                                                     foreach (var navigationEntry in list)
                                                     {
                                                         _dynamicallyLoadedEntries.Add(navigationEntry);

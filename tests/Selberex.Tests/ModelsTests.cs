@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Text;
 using Selberex.Protocol;
 using Selberex.Util;
@@ -57,6 +58,21 @@ namespace Selberex.Tests
             Assert.Contains("TransferredSizeBytes", changed);
             Assert.Equal(Download.RunState.Finished, listed.RunStatus);
             Assert.Equal(1000, listed.TransferredSizeBytes);
+        }
+
+        [Fact]
+        public void AFinishedDownloadKeepsItsListedInstance()
+        {
+            var status = new Selberex.Download.DownloadStatus();
+            var listed = ParseDownload(1, 250);
+            status.Downloads.Add(listed);
+
+            // As OnRequestDownloadStatus merges a known download; its polling needs a WPF timer.
+            typeof(Selberex.Download.DownloadStatus).GetMethod("UpdateDownloadWithDownload", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(status, new object[] { ParseDownload(3, 1000) });
+
+            Assert.Same(listed, Assert.Single(status.Downloads));
+            Assert.Equal(Download.RunState.Finished, listed.RunStatus);
         }
 
         [Fact]

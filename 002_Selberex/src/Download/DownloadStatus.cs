@@ -381,13 +381,14 @@ namespace Selberex.Download
         /// <summary>
         /// Moves the item to the end of the list so finished downloads stay after all runnable
         /// ones. The item passed in is the freshly parsed copy, not the instance held in the list,
-        /// so Remove relies on Download equality; the caller then copies the new state onto the
-        /// listed item.
+        /// so the listed item is found by Download equality and moved itself; the caller then
+        /// copies the new state onto it.
         /// </summary>
         private void MarkDownloadFinshed(Models.Download download)
         {
-            _downloads.Remove(download);
-            _downloads.Add(download);
+            Models.Download listedDownload = _downloads[_downloads.IndexOf(download)];
+            _downloads.Remove(listedDownload);
+            _downloads.Add(listedDownload);
             OnDownloadFinished(new DownloadEventArgs(download));
 
             if (_runningDownload != null && _runningDownload.Equals(download))

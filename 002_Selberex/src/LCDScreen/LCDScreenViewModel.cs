@@ -21,6 +21,7 @@ namespace Selberex.LCDScreen
 				if (progress.Indeterminate)
 					IndeterminateProgressBarVisible = progress.Indeterminate ? Visibility.Visible : Visibility.Hidden;
 				else {
+					IndeterminateProgressBarVisible = Visibility.Hidden;
 					ProgressVisibility = Visibility.Visible;
 					ProgressMin = progress.Min;
 					ProgressMax = progress.Max;
@@ -188,11 +189,9 @@ namespace Selberex.LCDScreen
 			// we have something to show, but is it also fresh
 			var newMessage = _messageQueue.First();
 			_messageQueue.RemoveAt(0);
-			// One stale message clears the whole queue, since every later entry was queued after
-			// it.
+			// A stale message is dropped alone; the later entries are newer and may still be fresh.
 			if (DateTime.Now - newMessage.Created > _maximumAgeOfTemporaryMessage) {
 				// messgae is too old, delete and do it again
-				_messageQueue.Clear();
 				FigureOutCurrentMessage();
 				return;
 			}

@@ -66,7 +66,8 @@ namespace Selberex.Library
             _observer.RegisterHandler(n => n.Files, FilesChanged);
 
             // Files may still be null when the entry is assigned; buttons are then built later by
-            // FilesChanged.
+            // FilesChanged. The old entry's buttons are cleared first.
+            ButtonPanel.Children.Clear();
             if (libraryEntry.Files != null)
             {
                 GenerateButtons();

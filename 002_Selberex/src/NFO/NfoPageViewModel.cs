@@ -71,8 +71,8 @@ namespace Selberex.NFO {
             CloseAction = closeAction;
            
             try {
-                // The file is read as ASCII.
-                NFOContent = File.ReadAllText(filename, Encoding.ASCII);
+                // The file is read in code page 437, the encoding of NFO art.
+                NFOContent = File.ReadAllText(filename, CodePagesEncodingProvider.Instance.GetEncoding(437));
             }
             catch (Exception) {
                 // Any read failure, such as a missing file or denied access, shows the failure
@@ -169,20 +169,25 @@ namespace Selberex.NFO {
             try {
 
                 // Find the nfo file
-                nfoFile = Directory.GetFiles(e.Download.DownloadDirectory).FirstOrDefault(file => file.EndsWith(".txt") || file.EndsWith(".nfo"));
+                nfoFile = Directory.GetFiles(e.Download.DownloadDirectory).FirstOrDefault(file => file.EndsWith(".txt", StringComparison.OrdinalIgnoreCase) || file.EndsWith(".nfo", StringComparison.OrdinalIgnoreCase));
             }
             catch (Exception) {
             }
 
-            // The first file ending in ".txt" or ".nfo" is used; the match is case sensitive, and
-            // a read failure here is not caught.
-            NFOContent = string.IsNullOrEmpty(nfoFile) ? Strings.NfoPageViewModel_DownloadFinished_NoNfoFileFound : File.ReadAllText(nfoFile, Encoding.ASCII);
+            // The first file ending in ".txt" or ".nfo", in any case, is used and read in code page
+            // 437; a read failure here is not caught.
+            NFOContent = string.IsNullOrEmpty(nfoFile) ? Strings.NfoPageViewModel_DownloadFinished_NoNfoFileFound : File.ReadAllText(nfoFile, CodePagesEncodingProvider.Instance.GetEncoding(437));
         }
 
         /// <summary>
         /// Cancel any ongoing download
         /// </summary>
         public void Unloaded() {
+
+            // The page is gone, so the status service no longer needs to call it. A page read
+            // from a file has no kernel and never subscribed.
+            if (_kernel != null)
+                _kernel.Get<IDownloadStatus>().DownloadFinished -= DownloadFinished;
 
             // A value of 0 means no download is running, either because none started yet or
             // because it has already finished and been removed.

@@ -232,7 +232,8 @@ namespace Selberex.Panes
 
         private bool CanGoToNextPage()
         {
-            return CurrentPage < MaxPages;
+            // Pages are zero-based, so the last one is MaxPages - 1.
+            return CurrentPage < MaxPages - 1;
         }
 
         private void GoToPreviousPage()
@@ -293,9 +294,9 @@ namespace Selberex.Panes
                     }
                     _results.RaiseListChangedEvents = true;
                     _results.ResetBindings();
-                    // Integer division, then one more page. For example, 250 results at 100 rows
-                    // give 250/100 + 1 = 3. BrowseMaxRows must not be zero, or this line throws.
-                    MaxPages = msg.Response.MaxCount/Preferences.Preferences.Instance.BrowseMaxRows + 1;
+                    // Integer division rounded up. For example, 250 results at 100 rows give 3
+                    // pages, 200 give 2. BrowseMaxRows must not be zero, or this line throws.
+                    MaxPages = (msg.Response.MaxCount + Preferences.Preferences.Instance.BrowseMaxRows - 1)/Preferences.Preferences.Instance.BrowseMaxRows;
                 },
                 (error, message, response) =>
                 {

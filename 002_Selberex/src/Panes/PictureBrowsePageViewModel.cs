@@ -255,6 +255,9 @@ namespace Selberex.Panes
             set
             {
                 _selectedNewsgroup = value;
+                // A new group is searched from its first page.
+                _currentPage = 0;
+                RaisePropertyChanged("CurrentPage");
                 ExecuteSearch();
                 RaisePropertyChanged("NoResultsFound");
                 RaisePropertyChanged("SelectedNewsgroup");                
@@ -308,8 +311,8 @@ namespace Selberex.Panes
         {
             Loading = false;
 
-            // Integer division plus one: 120 results at 50 rows gives 3; exactly 100 also gives 3.
-            MaxPages = (response.Parameter["max_results"]/Preferences.Preferences.Instance.PictureMaxRow) + 1;
+            // Integer division rounded up: 120 results at 50 rows give 3; exactly 100 give 2.
+            MaxPages = (response.Parameter["max_results"] + Preferences.Preferences.Instance.PictureMaxRow - 1)/Preferences.Preferences.Instance.PictureMaxRow;
 
             // Each entry must carry title, id and size; a missing key fails at run time through
             // dynamic.
@@ -369,9 +372,8 @@ namespace Selberex.Panes
 
         private bool CanGoToNextPage()
         {
-            // Stays enabled until CurrentPage passes MaxPages, so one page past the last count can
-            // still be reached.
-            return SelectedNewsgroup != null && !(CurrentPage > MaxPages);
+            // Pages are zero-based, so the last one is MaxPages - 1.
+            return SelectedNewsgroup != null && CurrentPage < MaxPages - 1;
         }
 
         private void GoToPreviousPage()

@@ -85,10 +85,12 @@ namespace Selberex.Panes
             }
             set
             {
-                // Every assignment starts a new search, even if the term has not changed.
-                // NoResultsFound is raised after the search has set Loading, so it reads false
-                // until a response arrives.
+                // Every assignment starts a new search from the first page, even if the term has
+                // not changed. NoResultsFound is raised after the search has set Loading, so it
+                // reads false until a response arrives.
                 _searchTerm = value;
+                _currentPage = 0;
+                RaisePropertyChanged("CurrentPage");
                 ExecuteSearch();
                 RaisePropertyChanged("NoResultsFound");
                 RaisePropertyChanged("SearchTerm");
@@ -312,9 +314,9 @@ namespace Selberex.Panes
 
             // The response values are dynamic, so their types are fixed by what the server sends.
             var lengthTimes = response.Parameter["max_results"];
-            // This gives the last zero-based page index. With integer values, 100 results at 20
-            // rows give 100 / 20 - 1 = 4.
-            MaxPages = ((lengthTimes / Preferences.Preferences.Instance.PictureMaxRow) - 1);
+            // This gives the last zero-based page index, the page count rounded up less one. With
+            // integer values, 100 results at 20 rows give 4, and 101 give 5.
+            MaxPages = (((lengthTimes + Preferences.Preferences.Instance.PictureMaxRow - 1) / Preferences.Preferences.Instance.PictureMaxRow) - 1);
 
             // Each field is converted implicitly at runtime. A missing or differently typed field
             // throws here, after Loading has already been cleared.
@@ -373,8 +375,8 @@ namespace Selberex.Panes
         /// <returns><c>true</c> if this instance [can go to next page] the specified search term; otherwise, <c>false</c>.</returns>
         private bool CanGoToNextPage()
         {
-            // Moving forward is allowed while CurrentPage is not greater than MaxPages.
-            return !string.IsNullOrWhiteSpace(SearchTerm) && !(CurrentPage > MaxPages);
+            // Moving forward is allowed while CurrentPage is before MaxPages, the last page index.
+            return !string.IsNullOrWhiteSpace(SearchTerm) && CurrentPage < MaxPages;
         }
 
         /// <summary>

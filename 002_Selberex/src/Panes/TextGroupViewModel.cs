@@ -51,6 +51,9 @@ namespace Selberex.Panes
 
         private void ChangeUri()
         {
+            // A cleared selection keeps the page shown.
+            if (SelectedTextGroup == null)
+                return;
             TextGroupUrl = new Uri(_baseUrl, String.Format("?gid={0}", SelectedTextGroup.Id));
         }
 
@@ -72,6 +75,8 @@ namespace Selberex.Panes
                                           }
 
                                           String response = reader.ReadToEnd();
+                                          // Closing the reader closes the response stream, and with it the connection.
+                                          reader.Close();
 
                                           // The response is a JSON object of groups keyed by
                                           // string. Only the values are kept.

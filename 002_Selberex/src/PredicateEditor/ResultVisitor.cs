@@ -21,11 +21,13 @@ namespace Selberex.PredicateEditor
 
         public void Visit(OptionPredicate optionPredicate)
         {
-            // Always reports a result; throws if nothing is selected, because SelectedItem is then
-            // null.
+            // With nothing selected, HasResult is false and Result keeps whatever it held before.
             var combobox = UI.FindChild<ComboBox>(this.PredicateRow, "OptionComboBoxName");
-            this.HasResult = true;
-            this.Result = ((Selberex.Search.ChooseOption)combobox.SelectedItem).Option;
+            this.HasResult = combobox.SelectedItem != null;
+            if (this.HasResult)
+            {
+                this.Result = ((Selberex.Search.ChooseOption)combobox.SelectedItem).Option;
+            }
         }
 
         public void Visit(DatePredicate datePredicate)

@@ -68,7 +68,7 @@ namespace Selberex.Preferences
         {
             _kernel = kernel;
             LogoutCommand = new GalaSoft.MvvmLight.CommandWpf.RelayCommand(LogoutExecute, CanLogout);
-            LogoutAndChangeEnvironmentCommand = new GalaSoft.MvvmLight.CommandWpf.RelayCommand(LogoutAndChangeEnvironmentExecute);
+            LogoutAndChangeEnvironmentCommand = new GalaSoft.MvvmLight.CommandWpf.RelayCommand(LogoutAndChangeEnvironmentExecute, () => CurrentEnvironment != null);
             ResetWarningsCommand = new GalaSoft.MvvmLight.CommandWpf.RelayCommand(() =>
             {
                 Preferences.Instance.EnableShowDialogIfPasswordRequired();
@@ -385,7 +385,7 @@ namespace Selberex.Preferences
         // Show Folder Dialog and Set new download directory
         private void ChangeDownloadDirectoryExecute()
         {
-            var dialog = new System.Windows.Forms.FolderBrowserDialog
+            using var dialog = new System.Windows.Forms.FolderBrowserDialog
             {
                 SelectedPath = DownloadDirectory,
                 ShowNewFolderButton = true,

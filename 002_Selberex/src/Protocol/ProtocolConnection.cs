@@ -97,7 +97,12 @@ namespace Selberex.Protocol
                 // failure callback has run on the UI thread.
                 _dispatcher.BeginInvoke(new Action(() =>
                 {
-                    _failureDelegate(error, message, response);
+                    // Checked again because Cancel may clear the delegate between queuing and
+                    // dispatch.
+                    if (_failureDelegate != null)
+                    {
+                        _failureDelegate(error, message, response);
+                    }
                 }));
             }
             if (_doneCallback != null)
@@ -225,6 +230,11 @@ namespace Selberex.Protocol
             }
             catch (WebException e)
             {
+                // An HTTP error status comes with a response, closed here to free its connection.
+                if (e.Response != null)
+                {
+                    e.Response.Close();
+                }
                 CallFailureDelegate(ProtocolConnectionError.LocalException, e.ToString(), null);
             }
         }

@@ -13,7 +13,7 @@ namespace Selberex.Protocol
         /// </summary>
         private const int MaxConcurrentRequests = 6;
 
-        private static ProtocolScheduler _defaultProtocolScheduler;
+        private static readonly ProtocolScheduler _defaultProtocolScheduler = new ProtocolScheduler();
 
         /// <summary>
         /// Global instance
@@ -22,9 +22,8 @@ namespace Selberex.Protocol
         {
             get
             {
-                // Lazy creation here is unsynchronised, so two threads reaching it at once can
-                // each create an instance.
-                return _defaultProtocolScheduler ?? (_defaultProtocolScheduler = new ProtocolScheduler());
+                // Created once by the static initializer, so every thread gets the same instance.
+                return _defaultProtocolScheduler;
             }
         }
 

@@ -385,10 +385,10 @@ namespace Selberex.SmartSearch
         /// <param name="e"></param>
         private void OnRetry(object sender, EventArgs e)
         {
-            // Reload runs before the timer is stopped; a failure inside it queues a new timer in
-            // the field, which the following lines then stop and clear.
+            // The timer that fired is stopped, not the one in the field: overlapping failures each
+            // start their own timer, and each of them fires once.
             ReloadSmartSearches();
-            _retryTimer.Stop();
+            ((System.Windows.Threading.DispatcherTimer) sender).Stop();
             _retryTimer = null;
         }
 

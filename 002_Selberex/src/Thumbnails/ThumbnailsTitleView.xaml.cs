@@ -82,35 +82,39 @@ namespace Selberex.Thumbnails {
         }
 
         /// <summary>
-        /// Resets both images to the placeholder before asking for info, so the old group's
-        /// pictures disappear at once.
+        /// Resets both images to the placeholder and drops the old info before asking for info,
+        /// so the old group's pictures disappear at once.
         /// </summary>
         private void FilegroupChanged(Filegroup filegroup) {
             image1.Source = _originalSource;
             image2.Source = _originalSource;
+            _info = null;
             _queuedFetch = false;
 
-            // Throws if the property is cleared to null, since filegroup.Id is read
-            // unconditionally.
+            // A cleared property leaves the placeholders and asks for nothing.
+            if (filegroup == null) {
+                return;
+            }
+
             App.Kernel.Get<IThumbnailService>().GetThumbnailInfo(filegroup.Id, FetchedThumbnailInfoCallback);
         }
 
         #endregion
 
         /// <summary>
-        /// Stores the info before the checks, so a later resize can still queue loads even if the
-        /// view is too small right now.
+        /// Stores the info of the current filegroup before the size check, so a later resize can
+        /// still queue loads even if the view is too small right now.
         /// </summary>
         private void FetchedThumbnailInfoCallback(ThumbnailInfo info) {
+            // Drops a late reply for a filegroup that has since been replaced or cleared.
+            if (info != null && (Filegroup == null || info.FilegroupId != Filegroup.Id)) {
+                return;
+            }
+
             _info = info;
             _queuedFetch = false;
 
             if (info == null) {
-                return;
-            }
-
-            // Drops a late reply for a filegroup that has since been replaced.
-            if (info.FilegroupId != Filegroup.Id) {
                 return;
             }
 
@@ -146,7 +150,7 @@ namespace Selberex.Thumbnails {
         /// The loader answers asynchronously; images for a filegroup no longer shown are ignored.
         /// </summary>
         private void LoadImage(string id, System.Windows.Media.Imaging.BitmapImage image, System.Windows.Controls.Image imageView) {
-            if (id != Filegroup.Id) {
+            if (Filegroup == null || id != Filegroup.Id) {
                 return;
             }
             imageView.Source = image;

@@ -98,6 +98,8 @@ namespace Selberex.Util
         private void StopSpinning()
         {
             _animationTimer.Stop();
+            // Hidden before the startup delay ran out, StartSpinning is still attached.
+            _animationTimer.Tick -= this.StartSpinning;
             _animationTimer.Tick -= this.HandleAnimationTick;
 
             this.Opacity = 0;

@@ -98,7 +98,13 @@ namespace Selberex.Util
                                             else
                                             {
                                                 IsRunning = true;
-                                                _started();
+                                                // The start callback runs after the first launch
+                                                // only, not again after a relaunch.
+                                                if (_started != null)
+                                                {
+                                                    _started();
+                                                    _started = null;
+                                                }
                                             }
                                         },
                                     delegate(ProtocolConnection.ProtocolConnectionError error, string message,
@@ -137,6 +143,11 @@ namespace Selberex.Util
 
             string daemonPath = GetDaemonPath();
             LaunchDaemon(daemonPath);
+            // The exited process's handle and pipes are released now that the new one runs.
+            ((Process) sender).Dispose();
+            // Exited is raised on a pool thread, so the new daemon is pinged from the UI
+            // thread, where the ping callbacks run.
+            System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(CheckForRunning));
         }
 
         /// <summary>

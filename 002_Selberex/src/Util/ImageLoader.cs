@@ -96,7 +96,8 @@ namespace Selberex.Util
 
                 image.EndInit();
             }
-            catch (NotSupportedException ex)
+            // Unknown formats throw NotSupportedException, malformed bytes a FormatException.
+            catch (Exception ex) when (ex is NotSupportedException || ex is FormatException)
             {
                 Logger.Warn("Couldn't decode image.", ex);
                 image = null;

@@ -29,7 +29,7 @@ namespace Selberex.Util
         /// </summary>
         private static string VLCPath {
             get {
-                RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\VideoLAN\VLC");
+                using RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\VideoLAN\VLC");
                 if (registryKey == null)
                 {
                     // failed to look up install path

@@ -16,9 +16,8 @@ namespace Selberex.Util {
 			// load saved searches
 			foreach (var savedSearch in Preferences.Preferences.Instance.SavedSearches) {
 				_savedSearches.Add(savedSearch);
-				// The check runs after adding, so up to one more than the maximum can be loaded;
-				// with 20 the list can hold 21.
-				if (_savedSearches.Count > _maximumRememberedSearches) {
+				// Loading stops once the maximum is reached; with 20 the list holds 20.
+				if (_savedSearches.Count >= _maximumRememberedSearches) {
 					break;
 				}
 			}

@@ -183,9 +183,9 @@ namespace Selberex.VideoPreview {
             }
 
             Progress = 4 * StepPercent;
-            // The download record is removed, and its files trashed, before the categorize request
-            // is queued with the download's directory.
-            RemoveDownload();
+            // The finished download is kept, with its files, for the categorize request and the
+            // player; clearing the id keeps the Closing handler from removing it.
+            _downloadId = null;
 
             ProtocolConnection protocolConnection = Kernel.Get<ProtocolConnection>();
             // The server is asked to categorize the downloaded folder; the timeout passed is
