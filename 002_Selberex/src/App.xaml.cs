@@ -167,7 +167,7 @@ namespace Selberex
                 return null;
             }
             string applicationDirectory = applicationDirectories[0];
-            var directoryToVersionDictionary = new SortedDictionary<Version, string>();
+            var versionToDirectoryDictionary = new SortedDictionary<Version, string>();
             foreach (string directory in Directory.EnumerateDirectories(applicationDirectory))
             {
                 string fileName = Path.GetFileName(directory);
@@ -178,17 +178,17 @@ namespace Selberex
                 // Folder names that do not parse as a Version are skipped.
                 try
                 {
-                    directoryToVersionDictionary[new Version(fileName)] = directory;
+                    versionToDirectoryDictionary[new Version(fileName)] = directory;
                 }
                 catch
                 {
                 }
             }
-            if (directoryToVersionDictionary.Count == 0)
+            if (versionToDirectoryDictionary.Count == 0)
             {
                 return null;
             }
-            return Path.Combine(directoryToVersionDictionary.Values.Last(), "user.config");
+            return Path.Combine(versionToDirectoryDictionary.Values.Last(), "user.config");
         }
 
         /// <summary>

@@ -559,9 +559,9 @@ namespace Selberex
                 QueueNzbFile(nzbMessage.Filename);
             }
             _preAuthNzbMessages.Clear();
-            foreach (var nzbMessage in _preAuthFilegroupMessage)
+            foreach (var filegroupId in _preAuthFilegroupMessage)
             {
-                QueueFilegroupId(nzbMessage);
+                QueueFilegroupId(filegroupId);
             }
             _preAuthFilegroupMessage.Clear();
 

@@ -268,7 +268,7 @@ namespace Selberex.Download
 
         private void UpdateDownloadWithDownload(Models.Download updatedDownload)
         {
-            // Merge the updated updatedDownload with current.
+            // Merge the updated download with current.
 
             Models.Download currentDownload = _downloads.FirstOrDefault(download => download.Id == updatedDownload.Id);
             if (currentDownload == null)
@@ -358,7 +358,7 @@ namespace Selberex.Download
         private void OnFailure(ProtocolConnection.ProtocolConnectionError error, string message,
             ProtocolResponse response)
         {
-            Logger.Error(string.Format("Failed to fetch updatedDownload status: {0} {1} {2}", error, message, response));
+            Logger.Error(string.Format("Failed to fetch download status: {0} {1} {2}", error, message, response));
         }
 
         /// <summary>

@@ -256,7 +256,7 @@ namespace Selberex.Panes
         private bool CanPauseAllDownloads()
         {
             return Downloads.Any(
-                selectedDownloads => selectedDownloads.RunStatus == Download.RunState.Queued || selectedDownloads.RunStatus == Download.RunState.Running
+                download => download.RunStatus == Download.RunState.Queued || download.RunStatus == Download.RunState.Running
                 );
         }
 
@@ -267,7 +267,7 @@ namespace Selberex.Panes
 
         private bool CanResumeAllDownloads()
         {
-            return Downloads.Any(selectedDownload => selectedDownload.RunStatus == Download.RunState.Paused);
+            return Downloads.Any(download => download.RunStatus == Download.RunState.Paused);
         }
 
         private void ResumeAllDownloadsExecute()

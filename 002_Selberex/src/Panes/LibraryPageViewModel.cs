@@ -261,7 +261,7 @@ namespace Selberex.Panes
 
                     _connection = null;
                     _loadingMoreEntries = false;
-                }, (convError, error, response) =>
+                }, (error, message, response) =>
                 {
                     _loadingMoreEntries = false;
                     _connection = null;

@@ -313,10 +313,10 @@ namespace Selberex.Panes
             Loading = false;
 
             // The response values are dynamic, so their types are fixed by what the server sends.
-            var lengthTimes = response.Parameter["max_results"];
+            var maxResults = response.Parameter["max_results"];
             // This gives the last zero-based page index, the page count rounded up less one. With
             // integer values, 100 results at 20 rows give 4, and 101 give 5.
-            MaxPages = (((lengthTimes + Preferences.Preferences.Instance.PictureMaxRow - 1) / Preferences.Preferences.Instance.PictureMaxRow) - 1);
+            MaxPages = (((maxResults + Preferences.Preferences.Instance.PictureMaxRow - 1) / Preferences.Preferences.Instance.PictureMaxRow) - 1);
 
             // Each field is converted implicitly at runtime. A missing or differently typed field
             // throws here, after Loading has already been cleared.

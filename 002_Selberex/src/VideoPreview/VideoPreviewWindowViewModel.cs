@@ -238,8 +238,8 @@ namespace Selberex.VideoPreview {
             try {
                 // Start the player
                 Util.MediaPlayer.Start(Util.MediaPlayer.PlayerMode.StartWithVLC, Util.MediaPlayer.Mode.Broken, filenames);
-            } catch (MediaPlayerException message) {
-                Messenger.Default.Send(new ErrorMessage(Resources.Strings.MediaPlayerExecuteCommandGenerator_GenerateCommand_Title, Resources.Strings.MediaPlayerExecuteCommandGenerator_Message, message.InnerException.Message));
+            } catch (MediaPlayerException ex) {
+                Messenger.Default.Send(new ErrorMessage(Resources.Strings.MediaPlayerExecuteCommandGenerator_GenerateCommand_Title, Resources.Strings.MediaPlayerExecuteCommandGenerator_Message, ex.InnerException.Message));
             }
 
             VideoPreviewWindow.Close();

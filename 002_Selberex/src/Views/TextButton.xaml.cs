@@ -72,9 +72,9 @@ namespace Selberex.Views
         /// The command is copied onto the inner Button instead of bound, so clearing Command here
         /// also sets Button.Command to null.
         /// </summary>
-        private void CommandPropertyChanged(ICommand dependencyObject)
+        private void CommandPropertyChanged(ICommand command)
         {
-            Button.Command = dependencyObject;
+            Button.Command = command;
         }
     }
 }

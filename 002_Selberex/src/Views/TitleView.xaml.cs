@@ -146,9 +146,9 @@ namespace Selberex.Views
 
         private static void TextChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var textBox = (TitleView)d;
+            var titleView = (TitleView)d;
 
-            textBox.textBox1.Text = (string)e.NewValue;
+            titleView.textBox1.Text = (string)e.NewValue;
         }
 
         /// <summary>
@@ -157,13 +157,13 @@ namespace Selberex.Views
         /// </summary>
         private static void InlinesChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var textBox = (TitleView)d;
+            var titleView = (TitleView)d;
 
-            textBox.textBox1.Inlines.Clear();
+            titleView.textBox1.Inlines.Clear();
 
             if (e.NewValue != null)
             {
-                textBox.textBox1.Inlines.AddRange((IEnumerable<Inline>)e.NewValue);
+                titleView.textBox1.Inlines.AddRange((IEnumerable<Inline>)e.NewValue);
             }
         }
     }
