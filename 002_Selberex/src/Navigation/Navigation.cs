@@ -9,14 +9,13 @@ namespace Selberex.Navigation
         /// instances, while the picture entries are new each call.
         /// </summary>
         public static IList<NavigationEntry> StaticNavigationEntries() {
-            List<NavigationEntry> staticNavigationEntries = new List<NavigationEntry> {
+            return new List<NavigationEntry> {
                 DefaultSearchPageNavigationEntry,
                 DownloadNavigationEntry,
                 new NavigationEntry(Resources.Strings.Navigation_StaticNavigationEntries_Search, NavigationGroup.PictureNavigationGroup, "pack://application:,,,/Resources/sidebar/search.png", (entry) => new PictureSearchPage(new PictureSearchPageViewModel(App.Kernel))),
                 new NavigationEntry(Resources.Strings.Navigation_StaticNavigationEntries_Browse, NavigationGroup.PictureNavigationGroup, "pack://application:,,,/Resources/sidebar/browse.png", (entry) => new PictureBrowsePage(new PictureBrowsePageViewModel(App.Kernel))),
                 LibraryNavigationEntry,
             };
-            return staticNavigationEntries;
         }
 
         /// <summary>

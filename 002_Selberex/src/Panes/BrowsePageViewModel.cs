@@ -331,8 +331,7 @@ namespace Selberex.Panes
                 query.Add("media_type", "video");
             }
 
-            var request = new ProtocolRequest("browse", "browse_filegroups", query, ProtocolRequest.RequestPriority.PriorityHigh);
-            return request;
+            return new ProtocolRequest("browse", "browse_filegroups", query, ProtocolRequest.RequestPriority.PriorityHigh);
         }
     }
 

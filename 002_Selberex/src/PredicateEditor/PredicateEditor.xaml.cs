@@ -116,8 +116,7 @@ namespace Selberex.PredicateEditor
 
         private RowDefinition DefaultRowDefinition()
         {
-            var definition = new RowDefinition {Height = new GridLength(34)};
-            return definition;
+            return new RowDefinition {Height = new GridLength(34)};
         }
 
         /// <summary>
@@ -261,7 +260,7 @@ namespace Selberex.PredicateEditor
 
         private ComboBox CreatePredicateSelection()
         {
-            var selection = new ComboBox
+            return new ComboBox
                                 {
                                     ItemsSource = Predicates,
                                     DisplayMemberPath = "LocalizedName",
@@ -269,8 +268,6 @@ namespace Selberex.PredicateEditor
                                     Name = PredicateSelectionName,
                                     Margin = DefaultMargin,
                                 };
-
-            return selection;
         }
 
         private UIElement CreateViewForPredicate(Predicate predicate, int row, PredicateEditorResultEntry result = null)
@@ -384,7 +381,7 @@ namespace Selberex.PredicateEditor
             int v = (int) predicate.EqualityOperations;
             if ((v & (v - 1)) == 0)
             {
-                var textBlock = new TextBlock
+                return new TextBlock
                                     {
                                         Text = Predicate.LocalizedNameForEqualityOperation(predicate.EqualityOperations),
                                         TextAlignment = TextAlignment.Center,
@@ -392,7 +389,6 @@ namespace Selberex.PredicateEditor
                                         VerticalAlignment = VerticalAlignment.Center,
                                         Margin = DefaultMargin,
                                     };
-                return textBlock;
             }
 
             var list = new List<EqualityComboBoxEntry>();

@@ -208,8 +208,7 @@ namespace Selberex.Preferences
         {
             get
             {
-                string tempDirectory = Path.Combine(Path.GetTempPath(), App.ProductName);
-                return tempDirectory;
+                return Path.Combine(Path.GetTempPath(), App.ProductName);
             }
         }
 

@@ -157,7 +157,7 @@ namespace Selberex.Preferences
             {
                 // A new list with new items is built on every get, so bindings compare entries by
                 // Equals (Name and Setting), not by reference.
-                var langs = new System.Collections.Generic.List<LanguageItem>()
+                return new System.Collections.Generic.List<LanguageItem>()
                 {
                     new LanguageItem(Resources.Strings.SettingsWindowViewModel_Languages_System_Default, ""),
                     new LanguageItem(Resources.Strings.SettingsWindowViewModel_Languages_English,"en"),
@@ -165,8 +165,6 @@ namespace Selberex.Preferences
                     new LanguageItem(Resources.Strings.SettingsWindowViewModel_Languages_French, "fr"),
                     new LanguageItem(Resources.Strings.SettingsWindowViewModel_Languages_Spanish, "es"),
                 };
-
-                return langs;
             }
         }
 

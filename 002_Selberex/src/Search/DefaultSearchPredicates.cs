@@ -38,7 +38,7 @@ namespace Selberex.Search
                 // do it this way becaue a static list would be built with the current language
                 // then on language change, the objects inside the list would still have the old language
                 // by doing it every time we access the list, the languagse will always be right
-                var ret = new List<Predicate>
+                return new List<Predicate>
                            {
                                new OptionPredicate
                                    {
@@ -153,8 +153,6 @@ namespace Selberex.Search
                                                }
                                    }
                            };
-
-                return ret;
             }
         }
 
@@ -201,25 +199,22 @@ namespace Selberex.Search
         {            
             // The lower bound is taken from the local clock at the moment of serialization, so the
             // same saved "last week" choice gives a different date each time a search is built.
-            var a = new Dictionary<string, object>
+            return new Dictionary<string, object>
                         {
                             {"type", "from"},
                             {"from", Time.ISO8601Date(DateTime.Now - TimeSpan.FromDays(days))},
                             {"key", "date"}
                         };
-
-            return a;
         }
 
         static Dictionary<string, object> LanguageResult(string language)
         {
-            var a = new Dictionary<string, object>
+            return new Dictionary<string, object>
                         {
                             { "type", "match"},
                             { "key", "language"},
                             { "match", language }
                         };
-            return a;
         }
 
         /// <summary>

@@ -100,7 +100,7 @@ namespace Selberex.Search
         private void OnGetSearchResults(ProtocolResponse response, int start, int rows, int currentRows)
         {
             IList<IDataGridItem> list = new List<IDataGridItem>();
-            foreach (dynamic obj in (dynamic) response.Parameter["files"])
+            foreach (dynamic obj in response.Parameter["files"])
             {
                 File file = File.FromResponse(obj);
                 list.Add(new SearchFileDataGridItem(file) {SearchString = _inputData.Query});

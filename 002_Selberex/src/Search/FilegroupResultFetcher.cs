@@ -85,14 +85,13 @@ namespace Selberex.Search
         private IDictionary<string, object> GetSmartSearchRequestBaseParameters(SmartSearchInputData smartSearchInputData, 
             int start, int rows)
         {
-            var parameter = new Dictionary<string, object>
+            return new Dictionary<string, object>
             {
                 { "start", start },
                 { "rows", rows },
                 { "id", smartSearchInputData.SmartSearchId },
                 { "raw", true },
             };
-            return parameter;
         }
 
         /// <summary>

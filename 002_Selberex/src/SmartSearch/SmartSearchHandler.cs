@@ -257,8 +257,7 @@ namespace Selberex.SmartSearch
             // rest of the list is not added.
             foreach (JObject item in response.Parameter["smart_searches"])
             {
-                JObject o = item;
-                AddSmartSearchNavigation(o["id"].Value<int>(), item["name"].ToString(), item["query"].ToString());
+                AddSmartSearchNavigation(item["id"].Value<int>(), item["name"].ToString(), item["query"].ToString());
             }
 
             // Adds the help entry only when the server returned no searches; the following remove

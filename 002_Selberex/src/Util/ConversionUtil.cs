@@ -64,7 +64,7 @@ namespace Selberex.Util {
 
       var accentColor = (Color) Application.Current.FindResource("AccentColor");
       // Alpha 50 of 255 gives roughly 20% opacity.
-      accentColor.A = Convert.ToByte(50); //Less opacity than the original
+      accentColor.A = 50; //Less opacity than the original
       var accentColorTranslucent = new SolidColorBrush(accentColor);
       
       _libraryPlaceholderImage = new DrawingImage(

@@ -44,9 +44,8 @@ namespace Selberex.Util
 		/// </summary>
 		private void UpdateQuotaWithResult(QuotaT quota, long status, long left)
 		{
-			var qs = (QuotaT.StatusEnum) status;
 			quota.Quota = left;
-			quota.Status = qs;
+			quota.Status = (QuotaT.StatusEnum) status;
 		}
 
 		public void TriggerUpdate()
