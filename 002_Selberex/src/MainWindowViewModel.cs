@@ -285,7 +285,7 @@ namespace Selberex
         {
             // Only error 600 leads here. Without the dialog, the remembered choice decides whether
             // the download is resumed.
-            if (e.Download.Error.Value != 600) return;
+            if (e.Download.Error.Value != Models.DownloadError.ErrorValuePasswordMightBeRequired) return;
             if (!Preferences.Preferences.Instance.ShowDialogIfPasswordRequired())
             {
                 if (Preferences.Preferences.Instance.ContinueDownloadingIfPasswordRequired())
