@@ -32,7 +32,7 @@ namespace Selberex.Util
 
         protected override bool IsSortedCore
         {
-            get { return _isSorted; ; }
+            get { return _isSorted; }
         }
 
         protected override bool SupportsSortingCore
